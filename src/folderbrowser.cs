@@ -1,6 +1,7 @@
 using Microsoft.Win32;
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
@@ -118,6 +119,97 @@ namespace UtilityLibrary.WinControls {
         }
         internal SelectionChangedEventArgs( FolderBrowser.SafePidl pidl ) {
             this.pidl = pidl;
+        }
+    }
+
+    public class FileFilterSpecificationCollection : System.Collections.CollectionBase {
+        public int Add( FileFilterSpecification item ){
+            return List.Add( item );
+        }
+    }
+
+    public delegate void SelectionChangedEventHandler( object sender, SelectionChangedEventArgs e );
+
+    public class FolderBrowser : Form {
+        internal class SafePidl {
+            private IntPtr pidl = IntPtr.Zero;
+            public IntPtr Pidl {
+                get { return pidl; }
+            }
+            public string Path {
+                get { return Marshal.PtrToStringUni( pidl ); }
+            }
+            public SafePidl( string path ) {
+                pidl = Marshal.StringToCoTaskMemUni( path );
+            }
+            ~SafePidl() {
+                Marshal.FreeCoTaskMem( pidl );
+            }
+        }
+
+        public event SelectionChangedEventHandler SelectionChanged;
+        private string rootFolder = Environment.GetFolderPath( Environment.SpecialFolder.Personal );
+        private FolderBrowserFilter filter = new FolderBrowserFilter();
+        private string selectedPath = "";
+        private TreeView tree = new TreeView();
+        public string RootFolder {
+            get { return rootFolder; }
+            set { rootFolder = value; }
+        }
+        public FolderBrowserFilter Filter {
+            get { return filter; }
+            set { filter = value; }
+        }
+        public string SelectedPath {
+            get { return selectedPath; }
+        }
+        public FolderBrowser() {
+            Button ok = new Button();
+            ok.Text = "OK";
+            ok.DialogResult = DialogResult.OK;
+            ok.Dock = DockStyle.Bottom;
+            tree.Dock = DockStyle.Fill;
+            tree.BeforeExpand += new TreeViewCancelEventHandler( OnBeforeExpand );
+            tree.AfterSelect += new TreeViewEventHandler( OnAfterSelect );
+            Controls.Add( tree );
+            Controls.Add( ok );
+            AcceptButton = ok;
+        }
+        protected override void OnLoad( EventArgs e ){
+            tree.Nodes.Clear();
+            tree.Nodes.Add( rootFolder, rootFolder ).Nodes.Add( "" );
+            base.OnLoad( e );
+        }
+        protected override void OnFormClosed( FormClosedEventArgs e ){
+            if( DialogResult == DialogResult.OK && tree.SelectedNode != null ){
+                selectedPath = tree.SelectedNode.Name;
+            }
+            base.OnFormClosed( e );
+        }
+        // A folder holds one empty placeholder node until its entries are read on first expand.
+        private void OnBeforeExpand( object sender, TreeViewCancelEventArgs e ){
+            if( e.Node.Nodes.Count != 1 || e.Node.Nodes[0].Name != "" ){
+                return;
+            }
+            e.Node.Nodes.Clear();
+            string[] entries = Directory.GetFileSystemEntries( e.Node.Name );
+            Array.Sort( entries );
+            foreach( string entry in entries ){
+                bool isFolder = Directory.Exists( entry );
+                string name = Path.GetFileName( entry );
+                if( filter.ApplyFilter && filter.ShouldFilter( name, isFolder ) ){
+                    continue;
+                }
+                TreeNode node = e.Node.Nodes.Add( entry, name );
+                if( isFolder ){
+                    node.Nodes.Add( "" );
+                }
+            }
+        }
+        private void OnAfterSelect( object sender, TreeViewEventArgs e ){
+            if( SelectionChanged != null ){
+                SelectionChanged( this, new SelectionChangedEventArgs( new SafePidl( e.Node.Name ) ) );
+            }
         }
     }
 
